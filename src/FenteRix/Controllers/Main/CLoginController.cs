@@ -65,9 +65,9 @@ namespace FenteRix.Controllers.Main
                 //登录页面判断
                 if (SystemCodeInfo.LoginDifferent)
                 {
-                    string url = Request.Host.ToString();
+                    string url = Uri.TryCreate(Request.Headers.Referer.ToString(), UriKind.Absolute, out Uri referer) ? referer.AbsolutePath : "";
                     //当前为默认登录页
-                    if (url.ToLower() == "/Login/Default")
+                    if (url.ToLower() == "/login/default")
                     {
                         //管理员须使用管理员登录页面
                         if (username == AdminMemberInfo.Auditor.Mname ||

@@ -686,7 +686,7 @@ namespace FenteRix.Controllers.Main
                         return msg(true, "");
                     }
                     else
-                        msg(false, "删除失败，请联系管理员！");
+                        return msg(false, "删除失败，请联系管理员！");
                 }
                 catch (Exception)
                 {

@@ -1,0 +1,7 @@
+namespace DBUtility
+{
+    public class KeyWord
+    {
+        public string value;
+    }
+}

@@ -97,6 +97,7 @@ namespace FenteRix.Tests
             Assert.Equal(code, Scalar("select onetimecode from usermng where 登录名='t_wang'"));
             Assert.Equal("NO", Get(client, "/CLogin/getUserSession?ckkey=wrong&user=t_wang"));
             Assert.Equal("NO", Get(client, "/CLogin/getUserSession?ckkey=" + ckkey + "&user="));
+            Assert.Equal("NO", Get(client, "/CLogin/getUserSession?ckkey=" + ckkey + "&user=t_li"));
             Assert.Equal("NO", Get(app.Browser(), "/CLogin/getUserSession?ckkey=" + ckkey + "&user=t_wang"));
         }
 

@@ -12,11 +12,11 @@ namespace UserMngInfo
         private const string Columns = "select 登录名,姓名,单位名称,联系电话 from usermng where ";
 
         /// <summary>
-        /// 登录名和姓名包含所给文字的用户
+        /// 登录名和姓名包含所给文字的用户，给出sl时只取密级不低于sl的用户
         /// </summary>
-        public static DataSet UserListForQuery(string username, string name)
+        public static DataSet UserListForQuery(string username, string name, string sl = "0")
         {
-            return SQLCommon.DataSetSQL(Columns + "instr(登录名,@p0)>0 and instr(姓名,@p1)>0 order by ID", username, name);
+            return SQLCommon.DataSetSQL(Columns + "instr(登录名,@p0)>0 and instr(姓名,@p1)>0 and 密级>=@p2 order by ID", username, name, Convert.ToInt32("0" + sl));
         }
 
         /// <summary>

@@ -164,7 +164,7 @@ namespace FenteRix.Controllers.Main
             }
             string ckkey = Q("ckkey") ?? "";
             string user = Q("user") ?? "";
-            if ((ckkey == "") || ((ckkey.ToUpper() != GetSession("ckkey").ToString().ToUpper())) || (user == ""))
+            if ((ckkey == "") || ((ckkey.ToUpper() != GetSession("ckkey").ToString().ToUpper())) || (user == "") || (user != SessionUserName))
             {
                 return "NO";
             }

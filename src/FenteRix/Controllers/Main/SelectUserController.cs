@@ -74,8 +74,8 @@ namespace FenteRix.Controllers.Main
             string username = HttpUtility.UrlDecode(Q("username")) ?? "";
             string mode = Q("mode") ?? "";
             string sl = Q("sl") ?? "";
-            string exceptnamelist = F("ex") ?? "";
-            string Sssjdwdm = F("f") ?? "";
+            string exceptnamelist = Q("ex") ?? "";
+            string Sssjdwdm = Q("f") ?? "";
 
             StringBuilder sb = new StringBuilder();
             DataSet ds = new DataSet();
@@ -85,7 +85,7 @@ namespace FenteRix.Controllers.Main
             }
             else
             {
-                ds = UserInfoControl.UserListForQuery(username, name);
+                ds = UserInfoControl.UserListForQuery(username, name, sl);
             }
             sb.AppendLine("<table class=\"TableBlock\"><tr class=\"TableHeader\"><td colspan=\"2\">备选人员</td></tr>");
             string userjsons = "";
@@ -107,7 +107,7 @@ namespace FenteRix.Controllers.Main
 
                 if (rd.Length == 0)
                 {
-                    sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\" style=\"white-space:normal\">查询：<font style=\"color:Red\">" + name + "--" + username + "</font><br/>&nbsp;没有查询到相似的用户<br/>名和姓名。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
+                    sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\" style=\"white-space:normal\">查询：<font style=\"color:Red\">" + HttpUtility.HtmlEncode(name + "--" + username) + "</font><br/>&nbsp;没有查询到相似的用户<br/>名和姓名。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
                 }
                 else
                 {
@@ -154,10 +154,12 @@ namespace FenteRix.Controllers.Main
             }
             else
             {
-                sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\" style=\"white-space:normal\">查询：<font style=\"color:Red\">" + name + "--" + username + "</font><br/>&nbsp;没有查询到相似的用户<br/>名和姓名。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
+                sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\" style=\"white-space:normal\">查询：<font style=\"color:Red\">" + HttpUtility.HtmlEncode(name + "--" + username) + "</font><br/>&nbsp;没有查询到相似的用户<br/>名和姓名。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
             }
             userjsons = userjsons.TrimEnd(',');
 
+            if (userjsons == "")
+                return sb.ToString();
             return "[" + userjsons + "]";
         }
 
@@ -217,7 +219,7 @@ namespace FenteRix.Controllers.Main
 
                 if (rd.Length == 0)
                 {
-                    sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\">部门：<font style=\"color:Red\">" + deptdesc + "</font><br/>&nbsp;该部门下没有用户。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
+                    sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\">部门：<font style=\"color:Red\">" + HttpUtility.HtmlEncode(deptdesc) + "</font><br/>&nbsp;该部门下没有用户。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
                 }
                 else
                 {
@@ -267,10 +269,12 @@ namespace FenteRix.Controllers.Main
             }
             else
             {
-                sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\">部门：<font style=\"color:Red\">" + deptdesc + "</font><br/>&nbsp;该部门下没有用户。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
+                sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\">部门：<font style=\"color:Red\">" + HttpUtility.HtmlEncode(deptdesc) + "</font><br/>&nbsp;该部门下没有用户。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
             }
             userjsons = userjsons.TrimEnd(',');
 
+            if (userjsons == "")
+                return sb.ToString();
             return "[" + userjsons + "]";
         }
         [HttpGet]
@@ -278,7 +282,7 @@ namespace FenteRix.Controllers.Main
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("<table class=\"TableBlock trHover\" style=\"width:180px;vertical-align:top\">");
-            string wss = Server.UrlDecode(Q("s") ?? "");
+            string wss = HttpUtility.HtmlEncode(Server.UrlDecode(Q("s") ?? ""));
             string[] roleArray = wss.Split(',');
 
             for (int i = 0; i < roleArray.Length; i++)
@@ -304,7 +308,7 @@ namespace FenteRix.Controllers.Main
             }
             sb.AppendLine("</table>");
             sb.AppendLine("<script>SelectFirst();</script>");
-            return "{success:true,data:\"" + sb.ToString() + "\"}";
+            return "{success:true,data:\"" + HttpUtility.JavaScriptStringEncode(sb.ToString()) + "\"}";
         }
 
         [HttpGet]
@@ -314,8 +318,8 @@ namespace FenteRix.Controllers.Main
             string mode = Q("mode") ?? "";
             string taskid = Q("taskid") ?? "";
             string sl = Q("sl") ?? "";
-            string exceptlist = F("ex") ?? "";
-            string Sssjdwdm = F("f") ?? "";
+            string exceptlist = Q("ex") ?? "";
+            string Sssjdwdm = Q("f") ?? "";
             //密级过滤
             if (sl == "")
                 sl = "0";
@@ -385,6 +389,7 @@ namespace FenteRix.Controllers.Main
             else
             {
                 string username = "";
+                rolename = HttpUtility.HtmlEncode(rolename);
 
                 if (rolename.IndexOf('@') >= 0)
                 {
@@ -408,7 +413,7 @@ namespace FenteRix.Controllers.Main
                 {
                     username = "<font style=\"color:Red\">" + rolename + "</font>";
                 }
-                userjsons += "{\"department\":\"" + username + "下无用户。\",\"username\":\"\",\"name\":\"\"},";
+                userjsons += "{\"department\":\"" + HttpUtility.JavaScriptStringEncode(username) + "下无用户。\",\"username\":\"\",\"name\":\"\"},";
 
                 sb.AppendLine("<tr class=\"TableData\"><td colspan=\"2\">" + username + "下没有用户。</td></tr><tr class=\"TableData\" style=\"display:none\"><td><select name=\"select1\" id=\"select1\" ></select></td></tr></table>");
             }

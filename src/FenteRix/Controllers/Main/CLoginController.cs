@@ -138,7 +138,7 @@ namespace FenteRix.Controllers.Main
                 }
                 catch (Exception err)
                 {
-                    Error myerr = new Error(err.Message.ToString(), "");
+                    new Error(err.Message, "");
                     //写配置错误入日志
                     WebParam.AddJson(err.ToString(), um, Request, Response);
                     return msg(false, "系统配置异常");
@@ -164,7 +164,7 @@ namespace FenteRix.Controllers.Main
             }
             string ckkey = Q("ckkey") ?? "";
             string user = Q("user") ?? "";
-            if ((ckkey == "") || ((ckkey.ToUpper() != GetSession("ckkey").ToString().ToUpper())) || (user == "") || (user != SessionUserName))
+            if ((ckkey == "") || ((ckkey.ToUpper() != GetSession("ckkey").ToUpper())) || (user == "") || (user != SessionUserName))
             {
                 return "NO";
             }

@@ -78,7 +78,7 @@ namespace FenteRix.Controllers.Main
             string Sssjdwdm = Q("f") ?? "";
 
             StringBuilder sb = new StringBuilder();
-            DataSet ds = new DataSet();
+            DataSet ds;
             if (App_Code.WorkFlowClass.FilterSecrectLevel == "0")
             {
                 ds = UserInfoControl.UserListForQuery(username, name);
@@ -174,7 +174,7 @@ namespace FenteRix.Controllers.Main
 
             StringBuilder sb = new StringBuilder();
 
-            DataSet ds = new DataSet();
+            DataSet ds;
             //部门代码格式 代码xxxx
             if (deptdesc.IndexOf("代码") == 0)
             {
@@ -324,8 +324,6 @@ namespace FenteRix.Controllers.Main
             if (sl == "")
                 sl = "0";
             rolename = rolename.Replace("\\\\", "\\");
-            if (sl == "")
-                sl = "0";
             rolename = rolename.Replace("\\\\", "\\");
             StringBuilder sb = new StringBuilder();
             SWUserList swl = new SWUserList();

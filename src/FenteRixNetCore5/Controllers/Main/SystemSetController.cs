@@ -30,13 +30,9 @@ namespace FenteRix.Controllers.Main
         [HttpPost]
         public string changeMyPass()
         {
-            int isPass = 0;
-            int lenght = 10;
-            string str = "";
-            string type = "";//因为json 兼容性问题json过来的密码是转码过后的字符串需要解码
-            lenght = Convert.ToInt32("0" + DBUtility.GetSetting.CodeLength);
-            type = DBUtility.GetSetting.CodeString;
-            isPass = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
+            int lenght = Convert.ToInt32("0" + DBUtility.GetSetting.CodeLength);
+            string type = DBUtility.GetSetting.CodeString;//因为json 兼容性问题json过来的密码是转码过后的字符串需要解码
+            int isPass = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
             var PassWordOld = F("o");
             var passwordto = F("n2");
             var passwordto2 = F("n3");
@@ -45,8 +41,8 @@ namespace FenteRix.Controllers.Main
             passwordto2 = uncompileStr(passwordto2);
             #region 基本验证插入事件 返回异常信息
             //如果两次密码不匹配
-            string bz=""
-;            if (passwordto != passwordto2)
+            string bz = "";
+            if (passwordto != passwordto2)
             {
                 bz = "失败，两次输入密码须相同";
                 InsertLog(SessionUserName, IP, "修改密码", "修改密码失败", "失败，两次输入密码须相同");
@@ -73,7 +69,6 @@ namespace FenteRix.Controllers.Main
             //检查新密码是否符合规则
             if (type != "")
             {
-                bool IsSPass = false;
                 bool IsNum = false;
                 bool IsWord = false;
                 bool IsXWord = false;
@@ -165,10 +160,9 @@ namespace FenteRix.Controllers.Main
                     }
                     else
                     {
-                        bool bY = false;
                         string newPass = DBUtility.GetSetting.getMD5(passwordto, "MD5");
                         //验证此密码在之前几次使用中是否出现过
-                        bY = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, isPass);
+                        bool bY = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, isPass);
                         str1 = "失败，密码应与前【" + isPass.ToString() + "】次密码不同";
                         if (bY)
                         {
@@ -229,13 +223,9 @@ namespace FenteRix.Controllers.Main
         [HttpPost]
         public string changeUserPass()
         {
-            int isPass = 0;
-            int lenght = 10;
-            string str = "";
-            string type = "";//因为json 兼容性问题json过来的密码是转码过后的字符串需要解码
-            lenght = Convert.ToInt32("0" + DBUtility.GetSetting.CodeLength);
-            type = DBUtility.GetSetting.CodeString;
-            isPass = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
+            int lenght = Convert.ToInt32("0" + DBUtility.GetSetting.CodeLength);
+            string type = DBUtility.GetSetting.CodeString;//因为json 兼容性问题json过来的密码是转码过后的字符串需要解码
+            int isPass = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
             var PassWordOld = F("o");
             var passwordto = F("n2");
             var passwordto2 = F("n3");
@@ -277,7 +267,6 @@ namespace FenteRix.Controllers.Main
 
                 bool IsBXW = false;
                 bool IsNum = false;
-                bool IsSPass = false;
                 bool IsWord = false;
                 bool IsXWord = false;
                 char[] charpass = passwordto.ToCharArray();
@@ -368,10 +357,9 @@ namespace FenteRix.Controllers.Main
                     }
                     else
                     {
-                        bool bY = false;
                         string newPass = DBUtility.GetSetting.getMD5(passwordto, "MD5");
                         //验证此密码在之前几次使用中是否出现过
-                        bY = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, isPass);
+                        bool bY = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, isPass);
                         str1 = "失败，密码应与前【" + isPass.ToString() + "】次密码不同";
                         if (bY)
                         {
@@ -450,17 +438,12 @@ namespace FenteRix.Controllers.Main
         public string LoadMenuItem()
         {
             var guid = Q("guid");
-            var count = Q("count");
             if (guid == "")
                 guid = "0";
-            DataSet myds = null;
-
-            myds = SqlDataProvider.GetmainMenu_leaf_Setting(guid);
+            DataSet myds = SqlDataProvider.GetmainMenu_leaf_Setting(guid);
 
             if (myds != null && myds.Tables[0].Rows.Count > 0)
             {
-                DataTable Newtable = new DataTable();
-
                 myds.Tables[0].Columns.Add("isfolder");
 
                 myds.Tables[0].Columns.Add("name");
@@ -547,7 +530,7 @@ namespace FenteRix.Controllers.Main
 
                     if (SqlDataProvider.AddMenu(FatherGUID, ID, Name, Url, Image, _Enable, Convert.ToInt32(functioncode), functionsyscode, sernum))
                     {
-                        InsertLog(SessionUserName, IP.ToString(), "菜单操作", "添加菜单,father_GUID" + FatherGUID + "，菜单名" + Name + ",功能编号：" + functioncode, "");
+                        InsertLog(SessionUserName, IP, "菜单操作", "添加菜单,father_GUID" + FatherGUID + "，菜单名" + Name + ",功能编号：" + functioncode, "");
 
                     }
                     else
@@ -579,7 +562,6 @@ namespace FenteRix.Controllers.Main
                     var Url = F("Url_Tb");
                     var Image = F("Image_Tb");
                     int _Enable = F("canUse") == "y" ? 1 : 0;
-                    var pn = Guid.NewGuid().ToString();
                     var functioncode = F("tbxFunctionCode");
                     if (functioncode == "")
                     {
@@ -593,15 +575,12 @@ namespace FenteRix.Controllers.Main
 
                         InsertLog(SessionUserName, IP ?? "", "菜单操作", "编辑菜单" + ID + ",father_GUID" + FatherGUID + "，菜单名" + Name + ",功能编号：" + functioncode, "");
 
-                        DataSet myds = null;
                         string sql = "select a.*,( (SELECT count(GUID) FROM " + DBUtility.GetSetting.mainMenu + " WHERE Father_GUID = a.GUID)) AS HASCHILD from " + DBUtility.GetSetting.mainMenu + " a where guid='" + ID?.Replace("'", "''") + "'  and 说明 <> '本地程序' order by SerNum";
-                        myds = DBUtility.SQLCommon.DataSetSQL(sql);
+                        DataSet myds = DBUtility.SQLCommon.DataSetSQL(sql);
 
 
                         if (myds != null && myds.Tables[0].Rows.Count > 0)
                         {
-                            DataTable Newtable = new DataTable();
-
                             myds.Tables[0].Columns.Add("isfolder");
 
                             myds.Tables[0].Columns.Add("name");
@@ -682,7 +661,7 @@ namespace FenteRix.Controllers.Main
                     if (SqlDataProvider.DeleMenu(GUID))
                     {
 
-                        InsertLog(SessionUserName ?? "", IP.ToString() ?? "", "菜单操作", "删除菜单,GUID：" + GUID, "");
+                        InsertLog(SessionUserName ?? "", IP ?? "", "菜单操作", "删除菜单,GUID：" + GUID, "");
                         return msg(true, "");
                     }
                     else
@@ -868,9 +847,9 @@ namespace FenteRix.Controllers.Main
             string bh = "";
 
             if (Q("mid") != null)
-                guid = Q("mid").ToString();
+                guid = Q("mid");
             if (Q("bh") != null)
-                bh = Q("bh").ToString();
+                bh = Q("bh");
             if (string.IsNullOrEmpty(guid) && string.IsNullOrEmpty(bh))
                 return ReturnFile("参数错误");
 
@@ -886,7 +865,6 @@ namespace FenteRix.Controllers.Main
             if (!(mapds != null && mapds.Tables[0] != null) || mapds.Tables[0].Rows.Count == 0)
                 return ReturnFile("参数错误");
             string mapKey = mapds.Tables[0].Rows[0]["Guid"].ToString();
-            string mapver = mapds.Tables[0].Rows[0]["VersionID"].ToString();
             bh = mapds.Tables[0].Rows[0]["BH"]?.ToString() ?? "";
             KeyWord k = SystemCodeInfo.getMap(bh);
             if (k == null)

@@ -8,13 +8,13 @@ namespace FenteRix.Controllers.Main
 {
     public class SystemSetController : WebPage.Page.GridMiniUIListController
     {
-        private int CharMode(char iN)
+        private int CharMode(char c)
         {
-            if (iN >= 48 && iN <= 57) //数字
+            if (c >= 48 && c <= 57) //数字
                 return 1;
-            else if (iN >= 65 && iN <= 90) //大写字母
+            else if (c >= 65 && c <= 90) //大写字母
                 return 2;
-            else if (iN >= 97 && iN <= 122) //小写
+            else if (c >= 97 && c <= 122) //小写
                 return 4;
             else
                 return 8; //特殊字符
@@ -32,7 +32,7 @@ namespace FenteRix.Controllers.Main
         {
             int lenght = Convert.ToInt32("0" + DBUtility.GetSetting.CodeLength);
             string type = DBUtility.GetSetting.CodeString;//因为json 兼容性问题json过来的密码是转码过后的字符串需要解码
-            int isPass = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
+            int differentCount = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
             var PassWordOld = F("o");
             var passwordto = F("n2");
             var passwordto2 = F("n3");
@@ -71,8 +71,8 @@ namespace FenteRix.Controllers.Main
             {
                 bool IsNum = false;
                 bool IsWord = false;
-                bool IsXWord = false;
-                bool IsBXW = false;
+                bool IsUpper = false;
+                bool IsSpecial = false;
                 char[] charpass = passwordto.ToCharArray();
                 if (type.Contains("1"))//数字
                 {
@@ -104,31 +104,31 @@ namespace FenteRix.Controllers.Main
                     {
                         if (CharMode(charpass[ii]) == 8)
                         {
-                            IsBXW = true;
+                            IsSpecial = true;
                             break;
                         }
                     }
                 }
-                else IsBXW = true;
+                else IsSpecial = true;
                 if (type.Contains("S"))//大小写
                 {
                     for (int ii = 0; ii < charpass.Length; ii++)
                     {
                         if (CharMode(charpass[ii]) == 2)
                         {
-                            IsXWord = true;
+                            IsUpper = true;
                             break;
                         }
                     }
                 }
-                else IsXWord = true;
+                else IsUpper = true;
 
-                if (!IsBXW || IsXWord == false || IsWord == false || !IsNum)
+                if (!IsSpecial || IsUpper == false || IsWord == false || !IsNum)
                 {
                     if (!IsNum) bz = "失败，新密码须含有数字";
-                    if (!IsBXW) bz = "失败，新密码须含有特殊符号";
+                    if (!IsSpecial) bz = "失败，新密码须含有特殊符号";
                     if (!IsWord) bz = "失败，新密码须含有字母";
-                    if (!IsXWord) bz = "失败，新密码须含有大写字母";
+                    if (!IsUpper) bz = "失败，新密码须含有大写字母";
                     InsertLog(SessionUserName, IP, "修改密码", "修改密码失败", bz);
 
                     return msg(false, bz);
@@ -162,9 +162,9 @@ namespace FenteRix.Controllers.Main
                     {
                         string newPass = DBUtility.GetSetting.getMD5(passwordto, "MD5");
                         //验证此密码在之前几次使用中是否出现过
-                        bool bY = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, isPass);
-                        str1 = "失败，密码应与前【" + isPass.ToString() + "】次密码不同";
-                        if (bY)
+                        bool isUsedBefore = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, differentCount);
+                        str1 = "失败，密码应与前【" + differentCount.ToString() + "】次密码不同";
+                        if (isUsedBefore)
                         {
                             InsertLog(SessionUserName, IP, "修改密码", "修改密码失败", str1);
                             bz = str1;
@@ -173,8 +173,8 @@ namespace FenteRix.Controllers.Main
                         }
                         else
                         {
-                            int ss = UserMngInfo.UserInfoControl.UpdateUserMngPd(userName, DBUtility.GetSetting.getMD5(passwordto, "MD5"));
-                            if (ss > 0)
+                            int count = UserMngInfo.UserInfoControl.UpdateUserMngPd(userName, DBUtility.GetSetting.getMD5(passwordto, "MD5"));
+                            if (count > 0)
                             {
                                 InsertLog(SessionUserName, IP, "修改密码", "修改密码", DBUtility.GetSetting.getMD5(passwordto, "MD5"));
 
@@ -225,7 +225,7 @@ namespace FenteRix.Controllers.Main
         {
             int lenght = Convert.ToInt32("0" + DBUtility.GetSetting.CodeLength);
             string type = DBUtility.GetSetting.CodeString;//因为json 兼容性问题json过来的密码是转码过后的字符串需要解码
-            int isPass = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
+            int differentCount = Convert.ToInt32("0" + DBUtility.GetSetting.CodeDifferent);
             var PassWordOld = F("o");
             var passwordto = F("n2");
             var passwordto2 = F("n3");
@@ -265,10 +265,10 @@ namespace FenteRix.Controllers.Main
             {
 
 
-                bool IsBXW = false;
+                bool IsSpecial = false;
                 bool IsNum = false;
                 bool IsWord = false;
-                bool IsXWord = false;
+                bool IsUpper = false;
                 char[] charpass = passwordto.ToCharArray();
 
 
@@ -302,30 +302,30 @@ namespace FenteRix.Controllers.Main
                     {
                         if (CharMode(charpass[ii]) == 8)
                         {
-                            IsBXW = true;
+                            IsSpecial = true;
                             break;
                         }
                     }
                 }
-                else IsBXW = true;
+                else IsSpecial = true;
                 if (type.Contains("S"))//大小写
                 {
                     for (int ii = 0; ii < charpass.Length; ii++)
                     {
                         if (CharMode(charpass[ii]) == 2)
                         {
-                            IsXWord = true;
+                            IsUpper = true;
                             break;
                         }
                     }
                 }
-                else IsXWord = true;
-                if (!IsBXW || IsXWord == false || IsWord == false || !IsNum)
+                else IsUpper = true;
+                if (!IsSpecial || IsUpper == false || IsWord == false || !IsNum)
                 {
                     if (!IsNum) bz = "失败，新密码须含有数字";
-                    if (!IsBXW) bz = "失败，新密码须含有特殊符号";
+                    if (!IsSpecial) bz = "失败，新密码须含有特殊符号";
                     if (!IsWord) bz = "失败，新密码须含有字母";
-                    if (!IsXWord) bz = "失败，新密码须含有大写字母";
+                    if (!IsUpper) bz = "失败，新密码须含有大写字母";
                     InsertLog(SessionUserName, IP, "修改密码", "修改密码失败", bz);
                     return msg(false, bz);
                 }
@@ -359,9 +359,9 @@ namespace FenteRix.Controllers.Main
                     {
                         string newPass = DBUtility.GetSetting.getMD5(passwordto, "MD5");
                         //验证此密码在之前几次使用中是否出现过
-                        bool bY = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, isPass);
-                        str1 = "失败，密码应与前【" + isPass.ToString() + "】次密码不同";
-                        if (bY)
+                        bool isUsedBefore = sysRecord.InsertSysEvent.IsUserPWDSameToOld(SessionUserName, newPass, differentCount);
+                        str1 = "失败，密码应与前【" + differentCount.ToString() + "】次密码不同";
+                        if (isUsedBefore)
                         {
                             InsertLog(SessionUserName, IP, "修改密码", "修改密码失败", str1);
                             bz = str1;
@@ -370,8 +370,8 @@ namespace FenteRix.Controllers.Main
                         }
                         else
                         {
-                            int ss = UserMngInfo.UserInfoControl.UpdateUserMngPd(userName, DBUtility.GetSetting.getMD5(passwordto, "MD5"));
-                            if (ss > 0)
+                            int count = UserMngInfo.UserInfoControl.UpdateUserMngPd(userName, DBUtility.GetSetting.getMD5(passwordto, "MD5"));
+                            if (count > 0)
                             {
                                 InsertLog(SessionUserName, IP, "修改密码", "修改密码", DBUtility.GetSetting.getMD5(passwordto, "MD5"));
 
@@ -633,8 +633,8 @@ namespace FenteRix.Controllers.Main
                             int b = json.LastIndexOf("]");
                             json = json.Substring(a, b - a + 1);
                             if (json == "") json = "[]";
-                            string json21 = "{success:true,msg:{text:''},nodes:" + json + "}";
-                            return json21;
+                            string nodesjson = "{success:true,msg:{text:''},nodes:" + json + "}";
+                            return nodesjson;
                         }
                         else
                             return msg(false, "操作失败，请联系管理员！");
@@ -681,13 +681,13 @@ namespace FenteRix.Controllers.Main
         {
             if (SystemCodeInfo.UserOnlineList == null || SystemCodeInfo.UserOnlineList.Count == 0) return msgno;
             ds = new DataSet();
-            DataTable HotReturntable = new DataTable();
-            HotReturntable.Columns.Add("用户名");
-            HotReturntable.Columns.Add("姓名");
-            HotReturntable.Columns.Add("部门");
-            HotReturntable.Columns.Add("最后在线时间");
-            HotReturntable.Columns.Add("default_操作");
-            HotReturntable.Columns.Add("状态");
+            DataTable onlinetable = new DataTable();
+            onlinetable.Columns.Add("用户名");
+            onlinetable.Columns.Add("姓名");
+            onlinetable.Columns.Add("部门");
+            onlinetable.Columns.Add("最后在线时间");
+            onlinetable.Columns.Add("default_操作");
+            onlinetable.Columns.Add("状态");
             dictionary.Add("状态", "状态");
             dictionary.Add("用户名", "用户名");
             dictionary.Add("姓名", "姓名");
@@ -696,7 +696,7 @@ namespace FenteRix.Controllers.Main
             dictionary.Add("default_操作", "default_操作");
             foreach (string key in SystemCodeInfo.UserOnlineList.Keys)
             {
-                DataRow dr = HotReturntable.NewRow();
+                DataRow dr = onlinetable.NewRow();
                 dr["用户名"] = key;
                 dr["姓名"] = SystemCodeInfo.UserOnlineList[key].Name;
                 dr["部门"] = SystemCodeInfo.UserOnlineList[key].Department;
@@ -707,9 +707,9 @@ namespace FenteRix.Controllers.Main
                 else
                     dr["状态"] = "正常";
 
-                HotReturntable.Rows.Add(dr);
+                onlinetable.Rows.Add(dr);
             }
-            ds.Tables.Add(HotReturntable);
+            ds.Tables.Add(onlinetable);
             return write(false, "");
         }
         [HttpPost]
@@ -775,34 +775,34 @@ namespace FenteRix.Controllers.Main
             var type = Q("type");
             var id = Q("id");
             id = id.Split('_')[1];
-            DataSet crds = DBUtility.SQLCommon.DataSetSQL("select * from " + DBUtility.GetSetting.mainMenu + " where guid='" + id.Replace("'", "''") + "'");
-            if (!(crds != null && crds.Tables.Count > 0) || crds.Tables[0].Rows.Count == 0)
+            DataSet menuds = DBUtility.SQLCommon.DataSetSQL("select * from " + DBUtility.GetSetting.mainMenu + " where guid='" + id.Replace("'", "''") + "'");
+            if (!(menuds != null && menuds.Tables.Count > 0) || menuds.Tables[0].Rows.Count == 0)
                 return msgno;
             if (type == "add")
             {
-                DataRow cds = crds.Tables[0].Rows[0];
-                string ss = um.Userds.Tables[0].Rows[0]["快捷菜单"]?.ToString() + "," + cds["guid"]?.ToString() + ",";
-                string ssds = "";
-                string[] reandlist = ss.Split(',');
-                foreach (string dr in reandlist)
+                DataRow menurow = menuds.Tables[0].Rows[0];
+                string shortcuts = um.Userds.Tables[0].Rows[0]["快捷菜单"]?.ToString() + "," + menurow["guid"]?.ToString() + ",";
+                string newshortcuts = "";
+                string[] shortcutlist = shortcuts.Split(',');
+                foreach (string item in shortcutlist)
                 {
-                    if (dr == "") { continue; }
-                    if (dr.ToUpper() == id.ToUpper()) { continue; }
-                    ssds = ssds + dr + ",";
+                    if (item == "") { continue; }
+                    if (item.ToUpper() == id.ToUpper()) { continue; }
+                    newshortcuts = newshortcuts + item + ",";
                 }
-                ssds = "," + ssds + "," + id.ToUpper() + ",";
+                newshortcuts = "," + newshortcuts + "," + id.ToUpper() + ",";
 
-                var csql = " UPDATE usermng SET 快捷菜单='" + ssds.Replace("'", "''") + "'  where 登录名='" + SessionUserName?.Replace("'", "''") + "'";
+                var csql = " UPDATE usermng SET 快捷菜单='" + newshortcuts.Replace("'", "''") + "'  where 登录名='" + SessionUserName?.Replace("'", "''") + "'";
 
                 var x = DBUtility.SQLCommon.ExecuteSQL(csql);
 
                 if (x > 0)
                 {
-                    um.Userds.Tables[0].Rows[0]["快捷菜单"] = ssds;
-                    string icons = cds["image"]?.ToString() ?? "";
+                    um.Userds.Tables[0].Rows[0]["快捷菜单"] = newshortcuts;
+                    string icons = menurow["image"]?.ToString() ?? "";
                     if (icons == "")
                         icons = "defaultbig.png";
-                    string result = "  <li id=\"la_" + cds["guid"]?.ToString() + "\" fid=\"div_" + cds["father_guid"]?.ToString() + "\"> <img src=\"/images/menu/" + icons + "\" /> <a id=\"a_" + cds["guid"]?.ToString() + "\" href=\"javascript:removeShut('a_" + cds["guid"]?.ToString() + "','div_" + cds["father_guid"]?.ToString() + "');\" class=\"del\">-</a><span>" + cds["说明"]?.ToString() + "</span></li> ";
+                    string result = "  <li id=\"la_" + menurow["guid"]?.ToString() + "\" fid=\"div_" + menurow["father_guid"]?.ToString() + "\"> <img src=\"/images/menu/" + icons + "\" /> <a id=\"a_" + menurow["guid"]?.ToString() + "\" href=\"javascript:removeShut('a_" + menurow["guid"]?.ToString() + "','div_" + menurow["father_guid"]?.ToString() + "');\" class=\"del\">-</a><span>" + menurow["说明"]?.ToString() + "</span></li> ";
                     return result;
                 }
                 else
@@ -810,22 +810,22 @@ namespace FenteRix.Controllers.Main
             }
             else if (type == "del")
             {
-                string ss = um.Userds.Tables[0].Rows[0]["快捷菜单"]?.ToString() ?? "";
-                string ssds = "";
-                string[] reandlist = ss.Split(',');
-                foreach (string dr in reandlist)
+                string shortcuts = um.Userds.Tables[0].Rows[0]["快捷菜单"]?.ToString() ?? "";
+                string newshortcuts = "";
+                string[] shortcutlist = shortcuts.Split(',');
+                foreach (string item in shortcutlist)
                 {
-                    if (dr == "") { continue; }
-                    if (dr.ToUpper() == id.ToUpper()) { continue; }
-                    ssds = ssds + dr + ",";
+                    if (item == "") { continue; }
+                    if (item.ToUpper() == id.ToUpper()) { continue; }
+                    newshortcuts = newshortcuts + item + ",";
                 }
-                ssds = "," + ssds;
+                newshortcuts = "," + newshortcuts;
 
-                var csql = " UPDATE usermng SET 快捷菜单='" + ssds.Replace("'", "''") + "'  where 登录名='" + SessionUserName?.Replace("'", "''") + "'";
+                var csql = " UPDATE usermng SET 快捷菜单='" + newshortcuts.Replace("'", "''") + "'  where 登录名='" + SessionUserName?.Replace("'", "''") + "'";
                 var x = DBUtility.SQLCommon.ExecuteSQL(csql);
                 if (x > 0)
                 {
-                    um.Userds.Tables[0].Rows[0]["快捷菜单"] = ssds;
+                    um.Userds.Tables[0].Rows[0]["快捷菜单"] = newshortcuts;
                     return "OK";
                 }
                 else return "移除失败";

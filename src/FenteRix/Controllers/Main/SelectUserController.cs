@@ -28,12 +28,12 @@ namespace FenteRix.Controllers.Main
             if (um == null)
             {
                 //在线用户列表
-                foreach (UserMng _tmpum in SystemCodeInfo.UserOnlineList.Values)
+                foreach (UserMng onlineum in SystemCodeInfo.UserOnlineList.Values)
                 {
-                    if (_tmpum != null)
+                    if (onlineum != null)
                     {
-                        if (_tmpum.IP == ip)
-                            return _tmpum.UserName;
+                        if (onlineum.IP == ip)
+                            return onlineum.UserName;
                     }
                 }
                 return "";
@@ -50,12 +50,12 @@ namespace FenteRix.Controllers.Main
         {
             string namelist = F("namelist");
             string[] userArray = namelist.Split(',');
-            UserMng sum;
+            UserMng usermng;
             string userjsons = "";
             for (int i = 0; i < userArray.Length; i++)
             {
-                sum = new UserMng(userArray[i]);
-                userjsons += "{department:'" + sum.Department + "',username:'" + sum.UserName + "',name:'" + sum.Name + "'},";
+                usermng = new UserMng(userArray[i]);
+                userjsons += "{department:'" + usermng.Department + "',username:'" + usermng.UserName + "',name:'" + usermng.Name + "'},";
             }
             userjsons = userjsons.TrimEnd(',');
             if (namelist == "")
@@ -75,7 +75,7 @@ namespace FenteRix.Controllers.Main
             string mode = Q("mode") ?? "";
             string sl = Q("sl") ?? "";
             string exceptnamelist = Q("ex") ?? "";
-            string Sssjdwdm = Q("f") ?? "";
+            string showphone = Q("f") ?? "";
 
             StringBuilder sb = new StringBuilder();
             DataSet ds;
@@ -115,7 +115,7 @@ namespace FenteRix.Controllers.Main
                     {
                         sb.AppendLine("<tr class=\"TableData\"><td>");
                         sb.AppendLine("<select name=\"select1\" id=\"select1\" ondblclick=\"func_delete();\" MULTIPLE style=\"width:120px;height:280px\">");
-                        if (Sssjdwdm == "1")
+                        if (showphone == "1")
                         {
                             for (int i = 0; i < rd.Length; i++)
                             {
@@ -170,7 +170,7 @@ namespace FenteRix.Controllers.Main
             string mode = Q("mode") ?? "";
             string sl = Q("sl") ?? "";
             string exceptnamelist = Q("ex") ?? "";
-            string Sssjdwdm = Q("f") ?? "";
+            string showphone = Q("f") ?? "";
 
             StringBuilder sb = new StringBuilder();
 
@@ -227,7 +227,7 @@ namespace FenteRix.Controllers.Main
                     {
                         sb.AppendLine("<tr class=\"TableData\"><td>");
                         sb.AppendLine("<select name=\"select1\" id=\"select1\" ondblclick=\"func_delete();\" MULTIPLE style=\"width:120px;height:280px\">");
-                        if (Sssjdwdm == "1")
+                        if (showphone == "1")
                         {
                             for (int i = 0; i < rd.Length; i++)
                             {
@@ -282,8 +282,8 @@ namespace FenteRix.Controllers.Main
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("<table class=\"TableBlock trHover\" style=\"width:180px;vertical-align:top\">");
-            string wss = HttpUtility.HtmlEncode(Server.UrlDecode(Q("s") ?? ""));
-            string[] roleArray = wss.Split(',');
+            string rolelist = HttpUtility.HtmlEncode(Server.UrlDecode(Q("s") ?? ""));
+            string[] roleArray = rolelist.Split(',');
 
             for (int i = 0; i < roleArray.Length; i++)
             {
@@ -319,7 +319,7 @@ namespace FenteRix.Controllers.Main
             string taskid = Q("taskid") ?? "";
             string sl = Q("sl") ?? "";
             string exceptlist = Q("ex") ?? "";
-            string Sssjdwdm = Q("f") ?? "";
+            string showphone = Q("f") ?? "";
             //密级过滤
             if (sl == "")
                 sl = "0";
@@ -336,12 +336,12 @@ namespace FenteRix.Controllers.Main
             string userjsons = "";
             if (alUser.Count > 0)
             {
-                UserMng sum;
+                UserMng usermng;
                 if (mode == "muti")
                 {
                     sb.AppendLine("<tr class=\"TableData\"><td>");
                     sb.AppendLine("<select name=\"select1\" id=\"select1\" ondblclick=\"func_delete();\" MULTIPLE style=\"width:120px;height:280px\">");
-                    if (Sssjdwdm == "1")
+                    if (showphone == "1")
                     {
                         for (int i = 0; i < alUser.Count; i++)
                         {
@@ -361,9 +361,9 @@ namespace FenteRix.Controllers.Main
                         for (int i = 0; i < alUser.Count; i++)
                         {
                             User myuser = (User)alUser[i];
-                            sum = new UserMng(myuser.UserName);
+                            usermng = new UserMng(myuser.UserName);
 
-                            userjsons += "{\"department\":\"" + sum.Department + "\",\"username\":\"" + sum.UserName + "\",\"name\":\"" + sum.Name + "\"},";
+                            userjsons += "{\"department\":\"" + usermng.Department + "\",\"username\":\"" + usermng.UserName + "\",\"name\":\"" + usermng.Name + "\"},";
                             sb.AppendLine("<option value=\"" + myuser.UserName + "\">" + myuser.Name + "</option>");
 
                         }
@@ -376,9 +376,9 @@ namespace FenteRix.Controllers.Main
                     for (int i = 0; i < alUser.Count; i++)
                     {
                         User myuser = (User)alUser[i];
-                        sum = new UserMng(myuser.UserName);
+                        usermng = new UserMng(myuser.UserName);
 
-                        userjsons += "{\"department\":\"" + sum.Department + "\",\"username\":\"" + sum.UserName + "\",\"name\":\"" + sum.Name + "\"},";
+                        userjsons += "{\"department\":\"" + usermng.Department + "\",\"username\":\"" + usermng.UserName + "\",\"name\":\"" + usermng.Name + "\"},";
                         sb.AppendLine("<tr ><td align=\"left\" style=\"width:120px;\" class=\"TableData\" onmouseover=\"mouseOn('tdp_" + i.ToString() + "')\" onmouseout=\"mouseOff('tdp_" + i.ToString() + "')\" onclick=\"selectsingle('" + i.ToString() + "')\" style=\"cursor:hand\" title=\"" + myuser.UserName + "\" id=\"tdp_" + i.ToString() + "\">" + myuser.Name + "</td></tr>");
                     }
                     sb.AppendLine("</table>");
